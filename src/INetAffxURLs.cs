@@ -1,0 +1,7 @@
+namespace NetAffxDownloadTool
+{
+    interface INetAffxURLs
+    {
+        bool GetNetAffxURLs(ref string netAffxURL, ref string netAffxFullURL);
+    }
+}

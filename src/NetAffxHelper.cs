@@ -1,0 +1,446 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.XPath;
+using System.Net;
+using AffxNetAffx;
+
+namespace NetAffxDownloadTool
+{
+    internal class NetAffxHelper
+    {
+        private List<string> _successfulArrays = new List<string>();
+        private List<string> _failedArrays = new List<string>();
+        private bool _filesDownloaded;
+        private bool _arrayTypesSelected;
+        private readonly string _netAffxURL;
+        private readonly string _netAffxFullURL;
+        ProgressBar progressBar;
+
+        public NetAffxHelper(string netAffxURL, string netAffxFullURL)
+        {
+            _netAffxURL = netAffxURL;
+            _netAffxFullURL = netAffxFullURL;
+        }
+
+        public NetAffxResult Download(string libraryPath, string netAffxEmail, string netAffxPwd, List<string> annotationTypes, string programName, string programVersion, IProxySettings proxySettings, ProgressBar pBar)
+        {
+            _filesDownloaded = false;
+            _successfulArrays = new List<string>();
+
+            progressBar = pBar;
+            InitializeProgressBar();
+            
+            StepProgressBar();
+            // Create a random folder for temp downloads
+            string tempFolder;
+            do
+            {
+                tempFolder = Path.Combine(libraryPath, "tmp-" + Guid.NewGuid());
+            }
+            while (Directory.Exists(tempFolder));
+            Directory.CreateDirectory(tempFolder);
+           
+            string message; 
+            if (!CheckInternetConfig(proxySettings.proxyEnabled, proxySettings.proxyAddr, proxySettings.proxyPort, proxySettings.proxyUser, proxySettings.proxyPassword, out message))
+            {
+                MsgBox.ShowMessage(message);
+                return NetAffxResult.CorrectUserInfo;
+            }
+            StepProgressBar();
+            // Initialize downloader
+            var netAffxDownload = new NetAffxDownLoadLibrary(libraryPath, proxySettings.proxyEnabled, proxySettings.proxyAddr, proxySettings.proxyPort, proxySettings.proxyUser, proxySettings.proxyPassword)
+            {
+                NetAffxAnnotationListingUrlBase = _netAffxFullURL
+            };
+            netAffxDownload.OnDownloadCompleted += netAffxDownload_OnDownloadCompleted;
+
+            try
+            {
+                // Get list of available library files
+                Dictionary<string, LibraryFileDetailList> allLibFileList;
+                string errorMessage;
+                bool getInfoSuccess = netAffxDownload.GetAllLibraryFilesInfo(netAffxEmail, netAffxPwd, out allLibFileList, out errorMessage);
+                if (!getInfoSuccess)
+                {
+                    StepProgressBar();
+                    var msgResult = MessageBox.Show($"{errorMessage}\n\nDo you want to retry?", "NetAffx Download Service", MessageBoxButtons.YesNo);
+                    if (msgResult != DialogResult.Yes)
+                    {
+                        NetAffxLog.Log(errorMessage);
+                        return NetAffxResult.Cancel;
+                    }
+                    return NetAffxResult.CorrectUserInfo;
+                }
+
+                List<LibraryFileDetailList> downloadStipulatedLibFileList = new List<LibraryFileDetailList>();
+
+                foreach (LibraryFileDetailList allFamilyArrayInfo in allLibFileList.Values)
+                {
+                    HashSet<string> fileTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+                    foreach (var filterInfoFileDetail in allFamilyArrayInfo.Where(l => annotationTypes.Contains(l.AnnotationType)))
+                    {
+                        StepProgressBar();
+                        // Generate random file name for zip
+                        string zipFileName = null;
+                        do
+                        {
+                            zipFileName = Path.Combine(tempFolder, Guid.NewGuid() + ".zip");
+                        }
+                        while (File.Exists(zipFileName));
+
+                        netAffxDownload.DownloadFileAndUnzip(filterInfoFileDetail.URL, zipFileName, tempFolder);
+                        TryDeleteFile(zipFileName);
+
+                        var filterInfoFilePath = Path.Combine(tempFolder, filterInfoFileDetail.FileName);
+                        StepProgressBar();
+                        // Read filter info file
+                        if(!string.IsNullOrEmpty(programName))
+                        {
+                            ReadFilterInfoFile(filterInfoFilePath, fileTypes, programName, programVersion);
+                        }
+                        else
+                        {
+                            ReadFilterInfoFile(filterInfoFilePath, fileTypes);
+                        }
+                        
+                        StepProgressBar();
+                        TryDeleteFile(filterInfoFilePath);
+                    }
+
+                    if (fileTypes.Count > 0)
+                    {
+                        var downloadStipulatedInfo = netAffxDownload.FilterByFileTypes(allFamilyArrayInfo, fileTypes);
+                        if (downloadStipulatedInfo.Count > 0)
+                        {
+                            downloadStipulatedLibFileList.Add(downloadStipulatedInfo);
+                        }
+                    }
+                }
+
+                TryDeleteFolder(tempFolder);
+
+                List<string> messageList = new List<string>();
+                
+                if (downloadStipulatedLibFileList.Count > 0)
+                {
+                    netAffxDownload.DownloadLibraryFiles(downloadStipulatedLibFileList);
+                }
+                else
+                {
+                    return NetAffxResult.NoFilesDownloaded;
+                }
+
+                if (!_arrayTypesSelected)
+                {
+                    return NetAffxResult.NoFilesDownloaded;
+                }
+                
+                if(_filesDownloaded)
+                {
+                    if (_successfulArrays.Count > 0)
+                    {
+                        var result = NetAffxResult.Success;
+                        var downloadSucessMessage = string.Format(Properties.Resources.SuccessfulDownload, string.Join(", ", _successfulArrays));
+                        messageList.Add(downloadSucessMessage);
+
+                        if (_failedArrays.Count > 0)
+                        {
+                            var downloadFailedMessage = string.Format(Properties.Resources.DownloadFailed, string.Join(", ", _failedArrays));
+                            NetAffxLog.Log(downloadFailedMessage);
+                            messageList.Add(downloadFailedMessage);
+                            result = NetAffxResult.SuccessAndFailed;
+                        }
+
+                        var message1 = string.Join("\r\n", messageList);
+                        MsgBox.ShowMessage(message1);
+                        return result;
+                    }
+                    else if (_failedArrays.Count > 0)
+                    {
+                        return NetAffxResult.Failed;
+                    }
+                    else
+                    {
+                        return NetAffxResult.NoFilesDownloaded;
+                    }
+                }
+                else
+                {
+                    var Nomessage = "Your library folder for the selected array type(s) is up-to-date. There are no additional NetAffx Library Files available for download.";
+                    MsgBox.ShowMessage(Nomessage);
+                    return NetAffxResult.NoFilesDownloaded;
+                }
+            }
+            catch (Exception ex)
+            {
+                MsgBox.ShowMessage("An error occured while downloading library files: " + ex.Message);
+                NetAffxLog.Log(ex.Message);
+                return NetAffxResult.NoFilesDownloaded;
+            }
+            finally
+            {
+                progressBar.Visible = false;
+                TryDeleteFolder(tempFolder);
+                netAffxDownload.OnDownloadCompleted -= netAffxDownload_OnDownloadCompleted;
+            }
+        }
+
+        private void netAffxDownload_OnDownloadCompleted(LibraryFileDetailList obj)
+        {
+            _arrayTypesSelected = true;
+            if (obj.Status == DownloadStatus.Success)
+            {
+                _successfulArrays.Add(obj.Name);
+            }
+            else
+            {
+                _failedArrays.Add(obj.Name);
+            }
+
+            if (!_filesDownloaded)
+            {
+                foreach (var libraryFileDetail in obj)
+                {
+                    if (libraryFileDetail.FileDownloaded)
+                    {
+                        _filesDownloaded = true;
+                        break;
+                    }
+                }
+            }
+        }
+
+        private static void TryDeleteFolder(string folderPath)
+        {
+            try
+            {
+                if (Directory.Exists(folderPath))
+                {
+                    foreach (var file in Directory.GetFiles(folderPath))
+                    {
+                        TryDeleteFile(file);
+                    }
+                    Directory.Delete(folderPath, true);
+                }
+            }
+            catch { }
+        }
+
+        private static void TryDeleteFile(string filePath)
+        {
+            try
+            {
+                if (File.Exists(filePath))
+                {
+                    File.Delete(filePath);
+                }
+            }
+            catch { }
+        }
+
+        private void ReadFilterInfoFile(string filePath, HashSet<string> fileTypes, string programName, string programVersion)
+        {
+            if (string.IsNullOrWhiteSpace(filePath) || !File.Exists(filePath))
+                return;
+
+            var xmlDocument = new XPathDocument(filePath);
+            var nav = xmlDocument.CreateNavigator();
+            var xmlNode = nav.Select("ArrayInformation/appControl");
+
+            if (xmlNode == null)
+                return;
+
+            foreach (XPathNavigator xmlSubNode in xmlNode)
+            {
+                var appName = xmlSubNode.GetAttribute("appName", string.Empty);
+                if (appName.Equals(programName))
+                {
+                    var minAppVersion = xmlSubNode.GetAttribute("minAppVersion", string.Empty);
+                    var minVersion = Version.Parse(minAppVersion);
+                    var appVersion = Version.Parse(programVersion);
+                    if (appVersion >= minVersion)
+                    {
+                        ProcessNode(xmlSubNode, "visualization", fileTypes);
+                        ProcessNode(xmlSubNode, "analysis", fileTypes);
+                        GetFileTypes(xmlSubNode, fileTypes);
+                        break;
+                    }
+                }
+            }
+        }
+
+        private void ReadFilterInfoFile(string filePath, HashSet<string> fileTypes)
+        {
+            if (string.IsNullOrWhiteSpace(filePath) || !File.Exists(filePath))
+                return;
+
+            var xmlDocument = new XPathDocument(filePath);
+            var nav = xmlDocument.CreateNavigator();
+            var xmlNode = nav.Select("ArrayInformation/appControl");
+
+            if (xmlNode == null)
+                return;
+
+            foreach (XPathNavigator appControlNode in xmlNode)
+            {
+                var appName = appControlNode.GetAttribute("appName", string.Empty);
+                var minAppVersion = appControlNode.GetAttribute("minAppVersion", string.Empty);
+                XPathNavigator analysisNode = appControlNode.SelectSingleNode("analysis");
+
+                if (analysisNode != null)
+                {
+                    var analysisSubNode = analysisNode.Select("fileTypes/fileType");
+                    if (analysisSubNode != null)
+                    {
+                        foreach (XPathNavigator subNode in analysisSubNode)
+                        {
+                            var fileType = subNode.GetAttribute("name", string.Empty);
+
+                            if (!string.IsNullOrWhiteSpace(fileType))
+                                fileTypes.Add(fileType);
+                        }
+                    }
+                }
+            }
+        }
+
+        public void ProcessNode(XPathNavigator appControlNode, string nodeToFind, HashSet<string> fileTypes)
+        {
+            XPathNavigator nodeNeeded = appControlNode.SelectSingleNode(nodeToFind);
+            if (nodeNeeded != null)
+            {
+                if (PlatformSupported(nodeNeeded))
+                {
+                    GetFileTypes(nodeNeeded, fileTypes);
+                }
+            }
+        }
+
+        public void GetFileTypes(XPathNavigator subNode, HashSet<string> fileTypes)
+        {
+            var xmlSubNode = subNode.Select("fileTypes/fileType");
+            if (xmlSubNode != null)
+            {
+                foreach (XPathNavigator xmlsmallsubNode in xmlSubNode)
+                {
+                    var fileType = xmlsmallsubNode.GetAttribute("name", string.Empty);
+                    if (!string.IsNullOrWhiteSpace(fileType))
+                        fileTypes.Add(fileType);
+                }
+            }
+        }
+
+        public bool PlatformSupported(XPathNavigator node)
+        {
+            XPathNavigator platforms = node.SelectSingleNode("platformsSupported");
+            if (platforms == null)
+            {
+                return false;
+            }
+            else
+            {
+                string platform = Convert.ToString(IntPtr.Size);
+                var xmlNode = platforms.Select("osPlatform");
+                if (xmlNode != null)
+                {
+                    foreach (XPathNavigator xmlSubNode in xmlNode)
+                    {
+                        var bitWidth = xmlSubNode.SelectSingleNode("bitWidth");
+                        if ((bitWidth.Value == "64" && platform == "8") || (bitWidth.Value == "32" && platform == "4"))
+                        {
+                            return true;
+                        }
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            return false;
+        }
+
+        private bool CheckInternetConfig(bool ProxyEnable, string ProxyAddress, string ProxyPort, string ProxyUser, string ProxyPassword, out string message)
+        {
+            message = string.Empty;
+
+            string proxyAddressurl = null;
+            
+            if (ProxyEnable)
+            {
+                if (string.IsNullOrEmpty(ProxyAddress) || string.IsNullOrEmpty(ProxyPort))
+                {
+                    MsgBox.ShowMessage(Properties.Resources.IncompleteInformation + "\n\r Proxy Address " + "\n\r Proxy Port");
+                    return false;
+                }
+
+                proxyAddressurl = ProxyAddress;
+                if (!string.IsNullOrEmpty(ProxyPort))
+                {
+                    proxyAddressurl += ":" + ProxyPort;
+                }
+            }
+            else
+            {
+                proxyAddressurl = string.Empty;
+            }
+
+            WebClient myWebClient = new WebClient();
+            try
+            {
+                if (!(string.IsNullOrEmpty(proxyAddressurl)))
+                {
+                    myWebClient.Proxy = new WebProxy(proxyAddressurl, false);
+
+                    if (!(string.IsNullOrEmpty(ProxyUser)) && !(string.IsNullOrEmpty(ProxyPassword)))
+                    {
+                        myWebClient.Proxy.Credentials = new NetworkCredential(ProxyUser, ProxyPassword);
+                    }
+                    else
+                    {
+                        myWebClient.Proxy.Credentials = null;
+                    }
+
+                }
+
+                using (var stream = myWebClient.OpenRead(_netAffxURL))
+                {
+                    message = null;
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                message = ex.Message;
+                return false;
+            }
+        }
+
+        private void InitializeProgressBar()
+        {
+            progressBar.Maximum = 100;
+            progressBar.Minimum = 0;
+            progressBar.Value = progressBar.Minimum;
+            progressBar.Visible = true;
+        }
+        private void StepProgressBar()
+        {
+            try
+            {
+                if (progressBar.Value < progressBar.Maximum)
+                {
+                    progressBar.Value = progressBar.Value + 1;
+                }
+                else
+                {
+                    progressBar.Value = 0;
+                }
+            }
+            catch { }
+        }
+    }
+}
