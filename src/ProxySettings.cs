@@ -64,7 +64,7 @@ namespace NetAffxDownloadTool
                         proxyAddr = GetSetting(line);
                     if (line.StartsWith("http.proxyEnabled="))
                     {
-                        if (GetSetting(line) == "true")
+                        if (GetSetting(line).Equals("true", StringComparison.OrdinalIgnoreCase))
                             proxyEnabled = true;
                         else
                             proxyEnabled = false;

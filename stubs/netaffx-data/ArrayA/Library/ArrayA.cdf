@@ -1,0 +1,1 @@
+ArrayA.cdf library file

@@ -1,0 +1,1 @@
+ArrayB.cdf library file
