@@ -10,7 +10,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Web;
 using System.Xml.Linq;
 
 namespace NetAffxServer
@@ -54,8 +53,11 @@ namespace NetAffxServer
                 string body;
                 using (var reader = new StreamReader(request.InputStream, request.ContentEncoding))
                     body = reader.ReadToEnd();
-                var account = HttpUtility.ParseQueryString(body);
-                if (account["email"] != email || account["password"] != password)
+                // The form fields (System.Web's parser is not used: under Mono it takes over the process's configuration)
+                var account = body.Split('&').Select(field => field.Split(new[] { '=' }, 2))
+                    .ToDictionary(field => field[0], field => Uri.UnescapeDataString(field.Last().Replace('+', ' ')));
+                string given;
+                if (!account.TryGetValue("email", out given) || given != email || !account.TryGetValue("password", out given) || given != password)
                 {
                     response.StatusCode = 403;
                     return;
