@@ -9,7 +9,9 @@ namespace NetAffxDownloadTool.Tests
         [Fact]
         public void Save_ThenLoadOnANewProxySettings_KeepsEveryField_AndStoresNoPlainPassword()
         {
+            // As the window does: it loads the stored settings, which makes their folder, before it saves
             var saved = new ProxySettings();
+            Assert.True(saved.GetStoredProxyInfo());
             Assert.True(saved.SaveProxySettings("8080", "proxy.example.com", "proxyuser", "proxy-secret", true));
 
             var loaded = new ProxySettings();

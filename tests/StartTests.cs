@@ -37,7 +37,9 @@ namespace NetAffxDownloadTool.Tests
         [Fact]
         public void GoodCommandLine_OpensWindowWithStoredProxySettings_WhileAnotherStartIsRefused_AndCancelEndsWithCancel()
         {
-            Assert.True(new ProxySettings().SaveProxySettings("3128", "proxy.example.com", "proxyuser", "proxypwd", true));
+            var stored = new ProxySettings();
+            Assert.True(stored.GetStoredProxyInfo());
+            Assert.True(stored.SaveProxySettings("3128", "proxy.example.com", "proxyuser", "proxypwd", true));
             var args = new[] { "-key", "me@example.com:pw", "-library", Library, "-program", "IGV", "-version", "2.4" };
             var runner = new WindowRunner();
             int secondExit = -1;
