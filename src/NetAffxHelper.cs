@@ -29,6 +29,8 @@ namespace NetAffxDownloadTool
         {
             _filesDownloaded = false;
             _successfulArrays = new List<string>();
+            _failedArrays = new List<string>();
+            _arrayTypesSelected = false;
 
             progressBar = pBar;
             InitializeProgressBar();
@@ -47,6 +49,8 @@ namespace NetAffxDownloadTool
             if (!CheckInternetConfig(proxySettings.proxyEnabled, proxySettings.proxyAddr, proxySettings.proxyPort, proxySettings.proxyUser, proxySettings.proxyPassword, out message))
             {
                 MsgBox.ShowMessage(message);
+                progressBar.Visible = false;
+                TryDeleteFolder(tempFolder);
                 return NetAffxResult.CorrectUserInfo;
             }
             StepProgressBar();
@@ -417,6 +421,10 @@ namespace NetAffxDownloadTool
             {
                 message = ex.Message;
                 return false;
+            }
+            finally
+            {
+                myWebClient.Dispose();
             }
         }
 

@@ -14,7 +14,7 @@ namespace NetAffxDownloadTool
 
                 string logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), logFile);
 
-                using (StreamWriter logging = new StreamWriter(logPath))
+                using (StreamWriter logging = new StreamWriter(logPath, true))
                 {
 
                     logging.WriteLine("Date: " + DateTime.Now.ToString() + ": " + message);

@@ -79,7 +79,7 @@ namespace NetAffxDownloadTool
                 VerifyProxySettings();
                 if (!string.IsNullOrEmpty(proxyMessage))
                 {
-                    proxyMessage = string.Format(Properties.Resources.IncompleteInformation + "\n", proxyMessage);
+                    proxyMessage = string.Format(Properties.Resources.IncompleteInformation + "{0}\n", proxyMessage);
                     proxyEnabled = false;
                 }
             }
@@ -112,7 +112,7 @@ namespace NetAffxDownloadTool
                 if (!string.IsNullOrEmpty(proxyMessage))
                 {
                     proxyEnabled = false;
-                    proxyMessage = string.Format(Properties.Resources.IncompleteInformation + "\n", proxyMessage);
+                    proxyMessage = string.Format(Properties.Resources.IncompleteInformation + "{0}\n", proxyMessage);
                     NetAffxLog.Log(proxyMessage);
                     return false;
                 }
