@@ -92,13 +92,16 @@ namespace NetAffxDownloadTool.Tests
         public void Download_WithAWrongPassword_AnsweredNo_EndsWithCancel_AndLogsTheError()
         {
             string library = NewLibrary();
+            string logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Zensaro\Common\NetAffxDownloadTool.log");
+            // The log keeps earlier entries: only what this download adds counts
+            string logBefore = File.Exists(logPath) ? File.ReadAllText(logPath) : "";
             var runner = new WindowRunner();
             Assert.Equal((int)NetAffxResult.Cancel, Download(runner, library, Email + ":wrong"));
             Assert.Equal(2, runner.Messages.Count);
             Assert.EndsWith("Do you want to retry?", runner.Messages[0]);
             Assert.Equal(CanceledDownload, runner.Messages[1]);
             Assert.Empty(FilesIn(library));
-            string log = File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Zensaro\Common\NetAffxDownloadTool.log"));
+            string log = File.ReadAllText(logPath).Substring(logBefore.Length);
             Assert.Contains(runner.Messages[0].Split('\n')[0], log);
             Assert.Contains("403", log);
         }
