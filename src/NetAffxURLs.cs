@@ -5,7 +5,7 @@ namespace NetAffxDownloadTool
     class NetAffxURLs : INetAffxURLs
     {
         private const string NetAffxURL = "NetAffxURL";
-        private const string NetAffxFUllURL = "NetAffxFullURL";
+        private const string NetAffxFullURL = "NetAffxFullURL";
 
         public bool GetNetAffxURLs(ref string netAffxURL, ref string netAffxFullURL)
         {
