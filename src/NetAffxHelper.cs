@@ -148,8 +148,8 @@ namespace NetAffxDownloadTool
                     if (_successfulArrays.Count > 0)
                     {
                         var result = NetAffxResult.Success;
-                        var downloadSucessMessage = string.Format(Properties.Resources.SuccessfulDownload, string.Join(", ", _successfulArrays));
-                        messageList.Add(downloadSucessMessage);
+                        var downloadSuccessMessage = string.Format(Properties.Resources.SuccessfulDownload, string.Join(", ", _successfulArrays));
+                        messageList.Add(downloadSuccessMessage);
 
                         if (_failedArrays.Count > 0)
                         {
@@ -159,8 +159,7 @@ namespace NetAffxDownloadTool
                             result = NetAffxResult.SuccessAndFailed;
                         }
 
-                        var message1 = string.Join("\r\n", messageList);
-                        MsgBox.ShowMessage(message1);
+                        MsgBox.ShowMessage(string.Join("\r\n", messageList));
                         return result;
                     }
                     else if (_failedArrays.Count > 0)
@@ -174,8 +173,8 @@ namespace NetAffxDownloadTool
                 }
                 else
                 {
-                    var Nomessage = "Your library folder for the selected array type(s) is up-to-date. There are no additional NetAffx Library Files available for download.";
-                    MsgBox.ShowMessage(Nomessage);
+                    var upToDateMessage = "Your library folder for the selected array type(s) is up-to-date. There are no additional NetAffx Library Files available for download.";
+                    MsgBox.ShowMessage(upToDateMessage);
                     return NetAffxResult.NoFilesDownloaded;
                 }
             }
@@ -193,21 +192,21 @@ namespace NetAffxDownloadTool
             }
         }
 
-        private void netAffxDownload_OnDownloadCompleted(LibraryFileDetailList obj)
+        private void netAffxDownload_OnDownloadCompleted(LibraryFileDetailList arrayFileList)
         {
             _arrayTypesSelected = true;
-            if (obj.Status == DownloadStatus.Success)
+            if (arrayFileList.Status == DownloadStatus.Success)
             {
-                _successfulArrays.Add(obj.Name);
+                _successfulArrays.Add(arrayFileList.Name);
             }
             else
             {
-                _failedArrays.Add(obj.Name);
+                _failedArrays.Add(arrayFileList.Name);
             }
 
             if (!_filesDownloaded)
             {
-                foreach (var libraryFileDetail in obj)
+                foreach (var libraryFileDetail in arrayFileList)
                 {
                     if (libraryFileDetail.FileDownloaded)
                     {
