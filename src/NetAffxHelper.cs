@@ -252,24 +252,24 @@ namespace NetAffxDownloadTool
 
             var xmlDocument = new XPathDocument(filePath);
             var nav = xmlDocument.CreateNavigator();
-            var xmlNode = nav.Select("ArrayInformation/appControl");
+            var appControlNodes = nav.Select("ArrayInformation/appControl");
 
-            if (xmlNode == null)
+            if (appControlNodes == null)
                 return;
 
-            foreach (XPathNavigator xmlSubNode in xmlNode)
+            foreach (XPathNavigator appControlNode in appControlNodes)
             {
-                var appName = xmlSubNode.GetAttribute("appName", string.Empty);
+                var appName = appControlNode.GetAttribute("appName", string.Empty);
                 if (appName.Equals(programName))
                 {
-                    var minAppVersion = xmlSubNode.GetAttribute("minAppVersion", string.Empty);
+                    var minAppVersion = appControlNode.GetAttribute("minAppVersion", string.Empty);
                     var minVersion = Version.Parse(minAppVersion);
                     var appVersion = Version.Parse(programVersion);
                     if (appVersion >= minVersion)
                     {
-                        ProcessNode(xmlSubNode, "visualization", fileTypes);
-                        ProcessNode(xmlSubNode, "analysis", fileTypes);
-                        GetFileTypes(xmlSubNode, fileTypes);
+                        ProcessNode(appControlNode, "visualization", fileTypes);
+                        ProcessNode(appControlNode, "analysis", fileTypes);
+                        GetFileTypes(appControlNode, fileTypes);
                         break;
                     }
                 }
@@ -283,25 +283,23 @@ namespace NetAffxDownloadTool
 
             var xmlDocument = new XPathDocument(filePath);
             var nav = xmlDocument.CreateNavigator();
-            var xmlNode = nav.Select("ArrayInformation/appControl");
+            var appControlNodes = nav.Select("ArrayInformation/appControl");
 
-            if (xmlNode == null)
+            if (appControlNodes == null)
                 return;
 
-            foreach (XPathNavigator appControlNode in xmlNode)
+            foreach (XPathNavigator appControlNode in appControlNodes)
             {
-                var appName = appControlNode.GetAttribute("appName", string.Empty);
-                var minAppVersion = appControlNode.GetAttribute("minAppVersion", string.Empty);
                 XPathNavigator analysisNode = appControlNode.SelectSingleNode("analysis");
 
                 if (analysisNode != null)
                 {
-                    var analysisSubNode = analysisNode.Select("fileTypes/fileType");
-                    if (analysisSubNode != null)
+                    var fileTypeNodes = analysisNode.Select("fileTypes/fileType");
+                    if (fileTypeNodes != null)
                     {
-                        foreach (XPathNavigator subNode in analysisSubNode)
+                        foreach (XPathNavigator fileTypeNode in fileTypeNodes)
                         {
-                            var fileType = subNode.GetAttribute("name", string.Empty);
+                            var fileType = fileTypeNode.GetAttribute("name", string.Empty);
 
                             if (!string.IsNullOrWhiteSpace(fileType))
                                 fileTypes.Add(fileType);
@@ -323,14 +321,14 @@ namespace NetAffxDownloadTool
             }
         }
 
-        public void GetFileTypes(XPathNavigator subNode, HashSet<string> fileTypes)
+        public void GetFileTypes(XPathNavigator node, HashSet<string> fileTypes)
         {
-            var xmlSubNode = subNode.Select("fileTypes/fileType");
-            if (xmlSubNode != null)
+            var fileTypeNodes = node.Select("fileTypes/fileType");
+            if (fileTypeNodes != null)
             {
-                foreach (XPathNavigator xmlsmallsubNode in xmlSubNode)
+                foreach (XPathNavigator fileTypeNode in fileTypeNodes)
                 {
-                    var fileType = xmlsmallsubNode.GetAttribute("name", string.Empty);
+                    var fileType = fileTypeNode.GetAttribute("name", string.Empty);
                     if (!string.IsNullOrWhiteSpace(fileType))
                         fileTypes.Add(fileType);
                 }
@@ -347,12 +345,12 @@ namespace NetAffxDownloadTool
             else
             {
                 string platform = Convert.ToString(IntPtr.Size);
-                var xmlNode = platforms.Select("osPlatform");
-                if (xmlNode != null)
+                var osPlatformNodes = platforms.Select("osPlatform");
+                if (osPlatformNodes != null)
                 {
-                    foreach (XPathNavigator xmlSubNode in xmlNode)
+                    foreach (XPathNavigator osPlatformNode in osPlatformNodes)
                     {
-                        var bitWidth = xmlSubNode.SelectSingleNode("bitWidth");
+                        var bitWidth = osPlatformNode.SelectSingleNode("bitWidth");
                         if ((bitWidth.Value == "64" && platform == "8") || (bitWidth.Value == "32" && platform == "4"))
                         {
                             return true;
