@@ -365,50 +365,50 @@ namespace NetAffxDownloadTool
             return false;
         }
 
-        private bool CheckInternetConfig(bool ProxyEnable, string ProxyAddress, string ProxyPort, string ProxyUser, string ProxyPassword, out string message)
+        private bool CheckInternetConfig(bool proxyEnabled, string proxyAddress, string proxyPort, string proxyUser, string proxyPassword, out string message)
         {
             message = string.Empty;
 
-            string proxyAddressurl = null;
+            string proxyAddressUrl = null;
             
-            if (ProxyEnable)
+            if (proxyEnabled)
             {
-                if (string.IsNullOrEmpty(ProxyAddress) || string.IsNullOrEmpty(ProxyPort))
+                if (string.IsNullOrEmpty(proxyAddress) || string.IsNullOrEmpty(proxyPort))
                 {
                     MsgBox.ShowMessage(Properties.Resources.IncompleteInformation + "\n\r Proxy Address " + "\n\r Proxy Port");
                     return false;
                 }
 
-                proxyAddressurl = ProxyAddress;
-                if (!string.IsNullOrEmpty(ProxyPort))
+                proxyAddressUrl = proxyAddress;
+                if (!string.IsNullOrEmpty(proxyPort))
                 {
-                    proxyAddressurl += ":" + ProxyPort;
+                    proxyAddressUrl += ":" + proxyPort;
                 }
             }
             else
             {
-                proxyAddressurl = string.Empty;
+                proxyAddressUrl = string.Empty;
             }
 
-            WebClient myWebClient = new WebClient();
+            WebClient webClient = new WebClient();
             try
             {
-                if (!(string.IsNullOrEmpty(proxyAddressurl)))
+                if (!(string.IsNullOrEmpty(proxyAddressUrl)))
                 {
-                    myWebClient.Proxy = new WebProxy(proxyAddressurl, false);
+                    webClient.Proxy = new WebProxy(proxyAddressUrl, false);
 
-                    if (!(string.IsNullOrEmpty(ProxyUser)) && !(string.IsNullOrEmpty(ProxyPassword)))
+                    if (!(string.IsNullOrEmpty(proxyUser)) && !(string.IsNullOrEmpty(proxyPassword)))
                     {
-                        myWebClient.Proxy.Credentials = new NetworkCredential(ProxyUser, ProxyPassword);
+                        webClient.Proxy.Credentials = new NetworkCredential(proxyUser, proxyPassword);
                     }
                     else
                     {
-                        myWebClient.Proxy.Credentials = null;
+                        webClient.Proxy.Credentials = null;
                     }
 
                 }
 
-                using (var stream = myWebClient.OpenRead(_netAffxURL))
+                using (var stream = webClient.OpenRead(_netAffxURL))
                 {
                     message = null;
                     return true;
@@ -421,7 +421,7 @@ namespace NetAffxDownloadTool
             }
             finally
             {
-                myWebClient.Dispose();
+                webClient.Dispose();
             }
         }
 
